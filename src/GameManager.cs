@@ -93,6 +93,17 @@ public class GameManager : MonoBehaviour
             return;
         }
 
+        if (player == null)
+        {
+            Debug.LogError("Player object is not assigned in the inspector.");
+            return;
+        }
+
+        StartGame();
+    }
+
+    private void StartGame()
+    {
         Vector3 floorScale = floorObject.transform.localScale;
         floorLength = UnityEngine.Random.Range(minMaxFloorLength.x, minMaxFloorLength.y);
         // The floor is scaled along Z relative to a 10-unit base, e.g. a length of 250 gives a Z
@@ -110,17 +121,6 @@ public class GameManager : MonoBehaviour
             Debug.LogError("NavMeshSurface component not found on the floor object.");
         }
         
-        if (player == null)
-        {
-            Debug.LogError("Player object is not assigned in the inspector.");
-            return;
-        }
-
-        StartGame();
-    }
-
-    private void StartGame()
-    {
         spawnedObstacles.Clear();
         dudes.Clear();
 
