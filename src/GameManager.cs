@@ -228,7 +228,6 @@ public class GameManager : MonoBehaviour
                 gateFormula = gateFormulas
                                   .Where(f => f.StartsWith("+") || f.StartsWith("*"))
                                   .OrderBy(_ => UnityEngine.Random.value)
-                                  .ToArray()
                                   .FirstOrDefault() 
                               ?? gateFormulas[UnityEngine.Random.Range(0, gateFormulas.Length)]; // Fallback
             }
